@@ -4,7 +4,7 @@ using UnityEngine;
 using Zero.Plugins.Base;
 using Zero.Plugins.Common;
 using Zero.Plugins.Utils;
-using Zero.Plugins.Utils.LogRespondData;
+using static Zero.Plugins.Utils.LogRespondData;
 using Zero.TelnoLio.UI;
 using Zero.TelnoLio.Base;
 using Zero.Plugins.UpdateSys;
@@ -501,7 +501,10 @@ namespace MMO
                 {
                     if (nowLoader != null)
                     {
-                        float realWaitUpdate = nowLoader();
+                        GameUpdater.DownloadUpdate loader = nowLoader;
+                        float realWaitUpdate = loader();
+                        // 本次调用中文件已完成并已计入 updatedByteSize
+                        if (loader != nowLoader || !loading) realWaitUpdate = 0;
                         singleFilesUpdatedProg = (updatedByteSize + realWaitUpdate) / updateTotalByteSize;
 
                         if(showTip)

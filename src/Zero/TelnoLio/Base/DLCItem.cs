@@ -7,7 +7,6 @@ namespace Zero.TelnoLio.Base
     using Zero.TelnoLio;
 	using Zero.Plugins.Utils;
     using Zero.Plugins.Common;
-using Zero.GameData;
 
     /// <summary>
     /// Downloads one pack file by file. A fresh lock object marks each run. The coroutine and

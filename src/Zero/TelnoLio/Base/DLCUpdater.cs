@@ -4,14 +4,9 @@ namespace Zero.TelnoLio.Base
     using System.Collections;
     using System.Collections.Generic;
     using UnityEngine;
-    using UnityEngine.Networking;
     using Zero.TelnoLio;
-    using Zero.TelnoLio.Pool;
     using Zero.Plugins.Utils;
     using Zero.Plugins.Common;
-    using Zero.Fsm;
-    using FPGMsg;
-using Zero.GameData;
 
     /// <summary>
     /// 全版本更新

@@ -3,10 +3,8 @@ namespace Zero.TelnoLio.Base
     using System;
 	using UnityEngine;
 	using Zero.TelnoLio;
-	using Zero.TelnoLio.Pool;
 	using Zero.Plugins.Utils;
 	using Zero.Plugins.Common;
-	using FPGMsg;
 
     /// <summary>
     /// Holds at most one DLCItem. Speed and wait-frame settings outlive items and are pushed to the

@@ -3,11 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Zero.Plugins.SimpleWebClient;
-using GKMM = Zero.Plugins.GlobalKBMM;
 using Zero.Plugins.Common;
 using Zero.Plugins.Utils;
 using Zero.Plugins.Base;
-using Pathfinding.Ionic.Zip;
+using Ionic.Zip;
 
 namespace Zero.TelnoLio.Base
 {
@@ -558,6 +557,8 @@ namespace Zero.TelnoLio.Base
             sw.Write(_version);
             sw.Write(',');
             sw.Write(_byteSize);
+            // The reader needs a fourth field, as the server's lines have.
+            sw.Write(",0");
             sw.Write('\n');
         }
 

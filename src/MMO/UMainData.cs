@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace MMO
+{
+    public static class UMainData
+    {
+        // 管理器根节点
+        public static GameObject keepme = null;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zero.Plugins.UpdateSys
+{
+    public enum LoadNetResultType
+    {
+        LOADRESULT_SUCCEED = 0,
+    }
+}

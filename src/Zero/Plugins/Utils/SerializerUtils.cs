@@ -1,0 +1,16 @@
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace Zero.Plugins.Utils
+{
+    public static class SerializerUtils
+    {
+        public static object BinaryDerialize(byte[] data)
+        {
+            using (MemoryStream ms = new MemoryStream(data))
+            {
+                return new BinaryFormatter().Deserialize(ms);
+            }
+        }
+    }
+}

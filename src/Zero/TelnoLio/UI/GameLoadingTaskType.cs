@@ -1,0 +1,10 @@
+namespace Zero.TelnoLio.UI
+{
+    public enum GameLoadingTaskType
+    {
+        ResDepFile,
+        ShaderList,
+        GameCritRes,
+        GameInit,
+    }
+}
