@@ -7,6 +7,7 @@ using UnityEngine;
 using Xunit;
 using Zero.Plugins.Common;
 using Zero.Plugins.Utils;
+using Zero.TelnoLio.Manager;
 
 public class StartTests
 {
@@ -89,8 +90,9 @@ public class StartTests
             File.Delete(lua);
             Console.SetIn(new StringReader(""));
             new GameObject("UMain").AddComponent<MMO.UMain>();
-            TestEnv.RunUntil(() => !Application.RunFrame());
-            Assert.Contains("Prompt: Update failed, please check the network and retry(8) [Retry/Exit]", env.Log);
+            TestEnv.RunUntil(() => env.Log.Contains("Prompt: Update failed, please check the network and retry(8) [Retry/Exit]"));
+            // End of input answered Exit, and the game ended in that frame.
+            Assert.True(NativeProxy.Instance == null);
             Assert.DoesNotContain("[Lua] Awake", env.Log);
 
             Console.SetIn(new PutBackThenRetry { putBack = () => File.WriteAllBytes(lua, content) });
