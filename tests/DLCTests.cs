@@ -6,6 +6,8 @@ using UnityEngine;
 using Xunit;
 using Zero.Plugins.Utils;
 using Zero.TelnoLio.Base;
+using Zero.TelnoLio.Game;
+using Zero.TelnoLio.Manager;
 
 public class DLCTests
 {
@@ -65,13 +67,23 @@ public class DLCTests
         using (TestEnv env = new TestEnv())
         {
             PutPack(env, 1);
+            // As the Lua game calls it, through LuaModule.
+            LuaFileManager.Instance.luaCode = @"
+                import('Game', 'Zero.TelnoLio.Base')
+                import('Game', 'Zero.Plugins.Utils')
+                function StartGame()
+                    DLCUpdater.DownloadDLC(1, function(size) ZLogger.Info('size ' .. size) end,
+                        function(result) ZLogger.Info('result ' .. result .. ' at ' .. text) end,
+                        function(t, p) text = t end)
+                end";
+            LuaModule lua = new LuaModule();
+            lua.Init();
+            lua.StartGame();
+            TestEnv.RunUntil(() => env.Log.Contains("result"));
+            lua.Destroy();
 
-            Callbacks c = DownloadDLC(1, false);
-            TestEnv.RunUntil(() => c.result >= 0);
-
-            Assert.Equal(DLCUpdater.DLC_DownloadOK, c.result);
-            Assert.Equal(6000, c.size);
-            Assert.Equal("5.86/5.86K", c.progress.Last());
+            Assert.Contains("size 6000", env.Log);
+            Assert.Contains("result 0 at 5.86/5.86K", env.Log);
             AssertPackOnDisk(env, 1);
             Assert.Equal(1, DLCUpdater.GetCurrentDLC());
             Assert.False(DLCUpdater.loading);

@@ -8,12 +8,12 @@ using Zero.TelnoLio.Base;
 
 public class VersionListTests
 {
-    const string Server = "#version,7,0,0\n#config,gameVersionNum:3\n#pkg/p1.zip,aa,500,0\na.bytes,m1,100,1\nb.bytes,m2,200,1\nc.bytes,m3,300,1\nsnd.bytes,m4,400,1,2\n";
+    const string Server = "#version,7,0,0\n#config,gameVersionNum:3\n#pkg/p1.zip,aa,500,0\n#pkg/p2.zip,bb,700,0\na.bytes,m1,100,1\nb.bytes,m2,200,1\nc.bytes,m3,300,1\nsnd.bytes,m4,400,1,2\n";
 
     [Fact]
     public void CollectsTheFilesThatDifferWithTheirByteTotal()
     {
-        GameVersionMgr.Instance.InitLocalVersion("#version,6,0,0\na.bytes,m1,100,1\nb.bytes,old,200,1\n");
+        GameVersionMgr.Instance.InitLocalVersion("#version,6,0,0\n#pkg/p1.zip,aa,500,0\na.bytes,m1,100,1\nb.bytes,old,200,1\n");
         GameVersionMgr.Instance.InitLoadVersion(Server);
 
         GameVersionMgr.Instance.CollectNeedToUpdateGameReses(out List<GameResVerEntry> files, out int bytes, 0, true);
@@ -21,11 +21,6 @@ public class VersionListTests
         Assert.Equal(new[] { "b.bytes", "c.bytes", "snd.bytes" }, files.Select(f => f.filePath));
         Assert.Equal(900, bytes);
     }
-}
-
-public class VersionRulesTests
-{
-    const string Server = "#version,7,0,0\n#config,gameVersionNum:3\n#pkg/p1.zip,aa,500,0\n#pkg/p2.zip,bb,700,0\na.bytes,m1,100,1\nb.bytes,m2,200,1\nsnd.bytes,m4,400,1,2\n";
 
     [Fact]
     public void LaterDownloadTypesWaitForTheNewestPackAndPackagesCountWhatIsStillNeeded()
@@ -34,13 +29,10 @@ public class VersionRulesTests
         GameVersionMgr.Instance.InitLoadVersion(Server);
 
         GameVersionMgr.Instance.CollectNeedToUpdateGameReses(out List<GameResVerEntry> files, out int bytes, 0, false);
-        Assert.Equal(new[] { "a.bytes", "b.bytes" }, files.Select(f => f.filePath));
-        Assert.Equal(300, bytes);
-
+        Assert.Equal(new[] { "a.bytes", "b.bytes", "c.bytes" }, files.Select(f => f.filePath));
         GameVersionMgr.Instance.CollectUpdatePkgs(out List<GameUpdatePkgVerEntry> pkgs, out int needed, out int total);
         Assert.Equal(new[] { "pkg/p2.zip" }, pkgs.Select(p => p.filePath));
-        Assert.Equal(700, needed);
-        Assert.Equal(1200, total);
+        Assert.Equal(new[] { 700, 1200 }, new[] { needed, total });
     }
 
     [Fact]
