@@ -206,19 +206,20 @@ public class DLCTests
         using (TestEnv env = new TestEnv())
         {
             PutPack(env, 1);
-            DLCUpdaterVIP.waitFrame = 30;
+            DLCUpdaterVIP.waitFrame = 100;
             Callbacks c = DownloadDLC(1, true);
-            int frames = 0, firstAt = -1, secondAt = -1;
+            int frames = 0, firstStarted = -1, secondAsked = -1;
             TestEnv.RunUntil(() =>
             {
                 frames++;
-                if (firstAt < 0 && env.requests.Contains("dlc1/one.bytes")) firstAt = frames;
-                if (secondAt < 0 && env.requests.Contains("dlc1/two.bytes")) secondAt = frames;
+                if (firstStarted < 0 && c.progress.Count > 0) firstStarted = frames;
+                if (secondAsked < 0 && env.requests.Contains("dlc1/two.bytes")) secondAsked = frames;
                 return c.result >= 0;
             });
             DLCUpdaterVIP.waitFrame = 0;
             Assert.Equal(DLCUpdaterVIP.DLC_DownloadOK, c.result);
-            Assert.True(secondAt - firstAt >= 29, string.Format("{0} {1}", firstAt, secondAt));
+            // The first file starts in the frame of the first report; the second 100 frames later.
+            Assert.True(secondAsked - firstStarted >= 100, string.Format("{0} {1}", firstStarted, secondAsked));
 
             Callbacks noList = DownloadDLC(7, true);
             TestEnv.RunUntil(() => noList.result >= 0);

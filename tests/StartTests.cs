@@ -48,13 +48,14 @@ public class StartTests
                 "local version list read: #version 100",
                 "load version list read: #version 105",
                 "Zero/UI/Font/GameFont.bytes updated",
-                "Zero/UI/View/FirstLoadView.bytes updated",
                 "package pkg/base.zip updated",
                 "Zero/Lua/main.lua updated",
                 "Progress: Update complete 100%",
                 "游戏版本号 9.0.0.105",
                 "Begin Load DepFile", "Begin Load Shader", "Begin Load Atlas", "Begin Load PB", "Begin Load Lua",
                 "[Lua] Awake", "[Lua] Start", "Progress: GameInit 100%", "[Lua] StartGame");
+            // The font and the loading view download side by side.
+            AssertInOrder(env.Log, "load version list read", "Zero/UI/View/FirstLoadView.bytes updated", "package pkg/base.zip updated");
             int[] progress = Regex.Matches(env.Log, @"Updating resources (\d+)%").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
             Assert.Equal(progress.OrderBy(p => p), progress);
             Assert.Equal(100, progress.Last());

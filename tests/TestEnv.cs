@@ -87,17 +87,24 @@ public sealed class TestEnv : IDisposable
             string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath.TrimStart('/'));
             requests.Enqueue(path);
             string file = Path.Combine(cdn, path);
-            if (File.Exists(file))
+            try
             {
-                byte[] body = File.ReadAllBytes(file);
-                context.Response.ContentLength64 = body.Length;
-                context.Response.OutputStream.Write(body, 0, body.Length);
+                if (File.Exists(file))
+                {
+                    byte[] body = File.ReadAllBytes(file);
+                    context.Response.ContentLength64 = body.Length;
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                }
+                else
+                {
+                    context.Response.StatusCode = 404;
+                }
+                context.Response.Close();
             }
-            else
+            catch (Exception)
             {
-                context.Response.StatusCode = 404;
+                // The client went away, or the server was stopped.
             }
-            context.Response.Close();
         }
     }
 
