@@ -167,7 +167,7 @@ namespace Zero.TelnoLio.Base
 
         public void UpdateMajorVersion()
         {
-            if (null != _loadMajorVer) _localMajorVer = new GameMajorVersion(_loadMajorVer.version);
+            if (null != _loadMajorVer) _localMajorVer = _loadMajorVer;
             SaveLocalVersion();
         }
 
