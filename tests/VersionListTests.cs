@@ -65,7 +65,8 @@ public class VersionListTests
     public void ReadsTheListFormatAndDropsBadLines()
     {
         GameVersionEntryUtils.LoadVersionsInfoFromStr(
-            "#version,3,0,0\r\n#config,a:1,b:2,c\r\n#pkg/p.zip,pp,10,0\r\n#pkg/short.zip,pp,10\n" +
+            "#version,3,0,0\r\n#config,a:1,b:2,c\r\n#pkg/p.zip,pp,10,0\r\n#pkg/short.zip,pp\n" +
+            new GameUpdatePkgVerEntry("pkg/own.zip", "oo", 20).ToVersionStr() + "\n" +
             "ok.bytes,h1,5,2,3\r\nbadsize.bytes,h2,x,1\nbadtype.bytes,h3,7,1,x\nshort.bytes,h4,1\n",
             out GameMajorVersion major, out Dictionary<string, GameResVerEntry> res,
             out Dictionary<string, GameUpdatePkgVerEntry> pkgs, out GameVersionConfigData config);
@@ -73,7 +74,8 @@ public class VersionListTests
         Assert.Equal("3", major.version);
         Assert.Equal("1", config.GetValue("a"));
         Assert.Null(config.GetValue("c"));
-        Assert.Equal(new[] { "pkg/p.zip" }, pkgs.Keys);
+        Assert.Equal(new[] { "pkg/p.zip", "pkg/own.zip" }, pkgs.Keys);
+        Assert.Equal(20, pkgs["pkg/own.zip"].byteSize);
         Assert.Equal(new[] { "ok.bytes", "badtype.bytes" }, res.Keys);
         Assert.Equal(GameResVerEntry.RT_DOWNLOAD_PRELOAD, res["ok.bytes"].resType);
         Assert.Equal(GameResVerEntry.RT_NECESSARY, res["badtype.bytes"].resType);

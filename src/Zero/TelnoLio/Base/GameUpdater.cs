@@ -557,8 +557,6 @@ namespace Zero.TelnoLio.Base
             sw.Write(_version);
             sw.Write(',');
             sw.Write(_byteSize);
-            // The reader needs a fourth field, as the server's lines have.
-            sw.Write(",0");
             sw.Write('\n');
         }
 
@@ -579,11 +577,11 @@ namespace Zero.TelnoLio.Base
                 return null;
             }
             string[] entry = str.Split(',');
-            // Needs exactly four fields after the '#', of which only path, version and size are
-            // kept.
-            if (4 != entry.Length)
+            // Needs path, version and size after the '#', as WriteToSW and ToVersionStr write them;
+            // a further field, as the server's lines have, is not kept.
+            if (3 > entry.Length)
             {
-                ZLogger.Error(string.Format("非法的版本信息字符串（属性数不足{1}）：{0}", str, 4));
+                ZLogger.Error(string.Format("非法的版本信息字符串（属性数不足{1}）：{0}", str, 3));
                 return null;
             }
             int byteSize = 1;
