@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Diagnostics;
 using System.Security.Cryptography;
 using System.Text;
@@ -111,7 +112,10 @@ public class GameUpdaterTests
             Assert.Equal(4, UpdateThroughSWDownloadFile("wrong.bytes"));
             Assert.Equal("old", File.ReadAllText(Path.Combine(FileUtils.resRoot, "wrong.bytes")));
             Assert.False(File.Exists(Path.Combine(FileUtils.resRoot, "wrong.bytes.dl")));
+            env.clientPorts.Clear();
             Assert.Equal(8, UpdateThroughSWDownloadFile("missing.bytes"));
+            // The three tries take turns on one connection: each error response is closed.
+            Assert.Single(env.clientPorts.Distinct());
             int rejected = -1;
             GameUpdater.UpdateFile(outside, reason => rejected = reason);
             Assert.Equal(2, rejected);

@@ -22,6 +22,7 @@ public sealed class TestEnv : IDisposable
     public readonly string cdn;
     public readonly string url;
     public readonly ConcurrentQueue<string> requests = new ConcurrentQueue<string>();
+    public readonly ConcurrentQueue<int> clientPorts = new ConcurrentQueue<int>();
     readonly StringWriter _log = new StringWriter();
     readonly TextWriter _stdout = Console.Out;
     readonly HttpListener _listener = new HttpListener();
@@ -86,19 +87,16 @@ public sealed class TestEnv : IDisposable
             try { context = _listener.GetContext(); } catch (Exception) { return; }
             string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath.TrimStart('/'));
             requests.Enqueue(path);
+            clientPorts.Enqueue(context.Request.RemoteEndPoint.Port);
             string file = Path.Combine(cdn, path);
             try
             {
-                if (File.Exists(file))
-                {
-                    byte[] body = File.ReadAllBytes(file);
-                    context.Response.ContentLength64 = body.Length;
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                }
-                else
-                {
-                    context.Response.StatusCode = 404;
-                }
+                // A missing file gets a short page, as a static file server sends.
+                byte[] body = System.Text.Encoding.ASCII.GetBytes("File not found");
+                if (File.Exists(file)) body = File.ReadAllBytes(file);
+                else context.Response.StatusCode = 404;
+                context.Response.ContentLength64 = body.Length;
+                context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             }
             catch (Exception)

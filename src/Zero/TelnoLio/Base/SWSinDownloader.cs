@@ -83,6 +83,9 @@ namespace Zero.TelnoLio.Base{
                 request.Abort();
                 request = null;
             } catch (Exception ex) {
+                // An error status still brings a response; closing it frees its connection for the retry.
+                WebException webEx = ex as WebException;
+                if (webEx != null && webEx.Response != null) webEx.Response.Close();
                 logRecord  = BaseLogger.LoggerStringFormat("[SWSinDownloader] op StartDownload error({0})({1})",ex.Message,url);
                 OPDownloaded(downloaded,null,new DownloaderResponseHelper(null),url,logRecord);
             }
