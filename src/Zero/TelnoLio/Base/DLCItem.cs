@@ -47,7 +47,7 @@ namespace Zero.TelnoLio.Base
 
         static string GenProgress(int count, int size, out float progress)
         {
-            progress = 1f * count / size;
+            progress = size == 0 ? 1f : 1f * count / size;
             if (size > 1024 * 1024) return string.Format("{0:F}/{1:F}M", count / (1024f * 1024f), size / (1024f * 1024f));
             if (size > 1024) return string.Format("{0:F}/{1:F}K", count / (1024f), size / (1024f));
             return string.Format("{0}/{1}B", count, size);

@@ -88,10 +88,12 @@ namespace Zero.TelnoLio.Base
             {
                 _hold = false;
                 
-                // If the size is not known yet, the new onSize is not stored, and the one from the
-                // first call still receives the size.
+                // If the size is not known yet, the new onSize replaces the stored one and receives
+                // the size when the file list arrives.
                 if (onSize!=null && _loadSize != -1)    //要求更新SIZE, 并且已经知道SIZE
                     onSize(_loadSize);
+                else if (_loadSize == -1)
+                    _onSize = onSize;
                 
                 _onDownloaded = onDownloaded;
                 _onDownloadProgress = onDownloadProgress;
@@ -135,7 +137,7 @@ namespace Zero.TelnoLio.Base
         {
             // Example: count 1572864 and size 3145728 give "1.50/3.00M" and progress 0.5. The unit
             // thresholds are strict, so size 1024 prints in bytes.
-            progress = 1f * count / size;
+            progress = size == 0 ? 1f : 1f * count / size;
             if (size > 1024 * 1024) return string.Format("{0:F}/{1:F}M", count / (1024f * 1024f), size / (1024f * 1024f));
             if (size > 1024) return string.Format("{0:F}/{1:F}K", count / (1024f), size / (1024f));
             return string.Format("{0}/{1}B", count, size);
