@@ -311,10 +311,10 @@ namespace Zero.TelnoLio.Base
                 int errType = 0;
                 switch (res)
                 {
-                case 0:
+                case SWDownloadFile.SWDF_SUCCESS:
                     GameVersionMgr.Instance.MarkUpdated(filePath);
                     break;
-                case -1:
+                case SWDownloadFile.SWDF_ERROR_DOWNLOADFAILED:
                     if (null != simLogRespond)
                     {
                         simLogRespond(LogRespondData.RES_DOWNLOAD_FAILED, string.Format("url={0} 目标资源ip信息:{1}",url, drInfo));
@@ -322,7 +322,7 @@ namespace Zero.TelnoLio.Base
                     ZLogger.Error("GameUpdater [{0}]: Download Failed", filePath);
                     errType |= 8;
                     break;
-                case -2:
+                case SWDownloadFile.SWDF_ERROR_MD5FAILED:
                     object curVer = GameVersionMgr.Instance.GetLoadVersion(filePath);
                     if (null != simLogRespond)
                     {
@@ -331,7 +331,7 @@ namespace Zero.TelnoLio.Base
                     ZLogger.Error("[GameUpdater] [{0}]: Download File MD5 Not Pass ({1}({2}))", filePath, url, curVer);
                     errType |= 4;
                     break;
-                case -3:
+                case SWDownloadFile.SWDF_ERROR_SAVEFAILED:
                     if (null != simLogRespond)
                     {
                         simLogRespond(LogRespondData.RES_WRITE_FAILED, string.Format("url={0} localFilePath={1} 目标资源ip信息:{2}", url,string.Format("{0}/{1}", FileUtils.resRoot, filePath), drInfo));
