@@ -237,7 +237,7 @@ public class DLCTests
     [Fact]
     public void PackNumbersComeFromTheListsConfig()
     {
-        GameVersionMgr.Instance.InitLocalGameVerionFilePath(null);
+        GameVersionMgr.Instance.InitLocalGameVersionFilePath(null);
         GameVersionMgr.Instance.InitLocalVersion("#config,dlcVersion:x\n");
         GameVersionMgr.Instance.InitLoadVersion("#config,gameVersionNum:5\n");
         Assert.Equal(0, DLCUpdaterVIP.GetCurrentDLC());

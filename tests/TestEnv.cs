@@ -51,7 +51,7 @@ public sealed class TestEnv : IDisposable
         DriverConfig.urlList.updatePacakgeUrl = url;
         DriverConfig.isCheckUpdate = true;
         ResManagerConfig.SetUrlPrefix(url + "/");
-        GameVersionMgr.Instance.InitLocalGameVerionFilePath(LocalList);
+        GameVersionMgr.Instance.InitLocalGameVersionFilePath(LocalList);
         GameVersionMgr.Instance.InitLocalVersion(null);
         GameVersionMgr.Instance.InitLoadVersion(null);
     }

@@ -40,7 +40,7 @@ public class VersionListTests
     {
         string path = Path.Combine(Directory.CreateTempSubdirectory("game-test").FullName, "GameVersion.txt");
         GameVersionMgr mgr = GameVersionMgr.Instance;
-        mgr.InitLocalGameVerionFilePath(path);
+        mgr.InitLocalGameVersionFilePath(path);
         mgr.InitLocalVersion("#version,6,0,0\n");
         mgr.InitLoadVersion(Server);
 

@@ -85,8 +85,8 @@ namespace MMO
             if(umgCanvasObj != null)
             {
                 _canvasBG = CommonBG.Instance.AddBG(umgCanvasObj.transform);
-                var canvasSclae = umgCanvasObj.GetComponent<CanvasScaler>();
-                _baseModule.SetCanvasScale(canvasSclae);
+                var canvasScaler = umgCanvasObj.GetComponent<CanvasScaler>();
+                _baseModule.SetCanvasScale(canvasScaler);
             }
             
             // 强制锁定画质参数
@@ -215,15 +215,15 @@ namespace MMO
         {
             string localVersionContent = null;
             string serverVersionContent = null;
-            string localColvVerFilePath = string.Format("{0}/{1}", FileUtils.resRoot, GameCommPaths.ExtraVersionFilePath_local);
-            if (FileUtils.IsFileExists(localColvVerFilePath))
+            string localExtraVerFilePath = string.Format("{0}/{1}", FileUtils.resRoot, GameCommPaths.ExtraVersionFilePath_local);
+            if (FileUtils.IsFileExists(localExtraVerFilePath))
             {
-                localVersionContent = FileUtils.ReadTxtFromFile(localColvVerFilePath);
+                localVersionContent = FileUtils.ReadTxtFromFile(localExtraVerFilePath);
             }
             else
             {
                 localVersionContent = "";
-                FileUtils.CreateTxtFile(localColvVerFilePath, localVersionContent);
+                FileUtils.CreateTxtFile(localExtraVerFilePath, localVersionContent);
             }
 
             var loadCoroutine = CoroutineHelper.Instance.StartCoroutine(SimpleLoader.Load(GameCommPaths.ExtraVersionFilePath, (obj) => {
@@ -248,7 +248,7 @@ namespace MMO
 
             // 首先取本地版本
             string localGameVerFilePath = string.Concat(FileUtils.resRoot, "/", GameTPHelper.GetTPPath(GameCommPaths.GameVersionFilePath_local));
-            GameVersionMgr.Instance.InitLocalGameVerionFilePath(localGameVerFilePath);
+            GameVersionMgr.Instance.InitLocalGameVersionFilePath(localGameVerFilePath);
             if (FileUtils.IsFileExists(localGameVerFilePath))
             {
                 localVersionContent = FileUtils.ReadTxtFromFile(localGameVerFilePath);
@@ -391,14 +391,14 @@ namespace MMO
             }
 
             // 静默升级配置
-            string slienceState = GameVersionMgr.Instance.GetLoadConfigValue("slience");
+            string silenceState = GameVersionMgr.Instance.GetLoadConfigValue("slience");
 
             float pkgUpdatedProg = pkgTotalSize > 0 ? (float)pkgDownloadedSize / pkgTotalSize : 0,
                     singleFilesUpdatedProg = 0, updatedByteSize; 
             System.Action onUpdateProgress = () =>
             {
                 float updatedTotalProg = pkgUpdatedProg * pkgUpdateProgPercent + singleFilesUpdatedProg * singleFilesUpdateProgPercent;
-                if(slienceState == null)
+                if(silenceState == null)
                     GameLoadingView.Instance.SetProgress(updatedTotalProg,string.Format("{0} {1:F0}%", updateTips, updatedTotalProg * 100));
                 else
                     GameLoadingView.Instance.SetProgress(updatedTotalProg, string.Format("{0:F0}%", updatedTotalProg * 100));
@@ -593,7 +593,7 @@ namespace MMO
                 TextAsset ta = asset as TextAsset;
                 if (ta != null)
                 {
-                    object obj = SerializerUtils.BinaryDerialize(ta.bytes);
+                    object obj = SerializerUtils.BinaryDeserialize(ta.bytes);
                     ResManager.Instance.resDepender.SetDependInfo(obj as Dictionary<string, List<string>>);
                 }
                 else

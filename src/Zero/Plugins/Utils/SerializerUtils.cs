@@ -5,7 +5,7 @@ namespace Zero.Plugins.Utils
 {
     public static class SerializerUtils
     {
-        public static object BinaryDerialize(byte[] data)
+        public static object BinaryDeserialize(byte[] data)
         {
             using (MemoryStream ms = new MemoryStream(data))
             {

@@ -226,7 +226,7 @@ namespace Zero.TelnoLio.Base
                             }
                             loading = false;
                         },
-                        (failedReasion) => //下载失败
+                        (failedReason) => //下载失败
                         {
                             Action<int> temp_onDownloaded = _onDownloaded;  //对象的 onDownloaded 会在 Shut函数里消除, 这样就无法使用该参数了
                             // Stops the outer coroutine, so the loop below is not resumed after a

@@ -387,7 +387,7 @@ namespace Zero.TelnoLio.Base
 
     public class GameMajorVersion : GameVersionEntry
     {
-        public GameMajorVersion(object vertion) : base(vertion) { }
+        public GameMajorVersion(object version) : base(version) { }
 
         public void WriteToSW(StreamWriter sw)
         {
@@ -441,7 +441,7 @@ namespace Zero.TelnoLio.Base
         int _svnVersion = 0;
         int _resType = RT_NECESSARY;
 
-        public GameResVerEntry(string filePath, object vertion, int byteSize, int svnVersion,int resT = RT_NECESSARY) : base(vertion) 
+        public GameResVerEntry(string filePath, object version, int byteSize, int svnVersion,int resT = RT_NECESSARY) : base(version) 
         {
             _filePath = filePath;
             _byteSize = byteSize;
@@ -537,8 +537,8 @@ namespace Zero.TelnoLio.Base
         public int byteSize { get { return _byteSize; } set { _byteSize = value; } }
         string _filePath = null;
         int _byteSize = 0;
-        public GameUpdatePkgVerEntry(string filePath, object vertion, int byteSize)
-            : base(vertion) 
+        public GameUpdatePkgVerEntry(string filePath, object version, int byteSize)
+            : base(version) 
         {
             _filePath = filePath;
             _byteSize = byteSize;

@@ -36,7 +36,7 @@ namespace Zero.TelnoLio.Base
         }
 
         #region INIT
-        public void InitLocalGameVerionFilePath(string filePath)
+        public void InitLocalGameVersionFilePath(string filePath)
         {
             _localFilePath = filePath;
         }

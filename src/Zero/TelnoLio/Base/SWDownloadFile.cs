@@ -33,10 +33,10 @@ namespace Zero.TelnoLio.Base{
         /// Queue-only codes. They share ThreadResData.res with the public codes and must not
         /// collide with them.
         /// </summary>
-        const int			SWDF_THREAD_BEGINGCHECK_ERROR	 = 1;
+        const int			SWDF_THREAD_BEGINCHECK_ERROR	 = 1;
         const int			SWDF_ABORT						 = 2;
         const int			SWDF_THREAD_DOWNLOADFAILED_ERROR = 3;
-        const int			SWDF_THREAD_DONWLOAD_PROGRESS    = 4;
+        const int			SWDF_THREAD_DOWNLOAD_PROGRESS    = 4;
         const string		TMP_DOWNLOAD_SUFFIX               = ".dl";
         const int			THREAD_SLEEPTIME                 = 4;
         const int			THREAD_TIMEOUT                   = 2000;
@@ -105,7 +105,7 @@ namespace Zero.TelnoLio.Base{
                         }
                         // Logged only. The download keeps going and its final result arrives
                         // later.
-                        case SWDF_THREAD_BEGINGCHECK_ERROR:
+                        case SWDF_THREAD_BEGINCHECK_ERROR:
                         case SWDF_THREAD_DOWNLOADFAILED_ERROR:{
                             ZLogger.Error(resData.msg);
                             break;
