@@ -87,10 +87,10 @@ public sealed class TestEnv : IDisposable
             try { context = _listener.GetContext(); } catch (Exception) { return; }
             string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath.TrimStart('/'));
             requests.Enqueue(path);
-            clientPorts.Enqueue(context.Request.RemoteEndPoint.Port);
             string file = Path.Combine(cdn, path);
             try
             {
+                clientPorts.Enqueue(context.Request.RemoteEndPoint.Port);
                 // A missing file gets a short page, as a static file server sends.
                 byte[] body = System.Text.Encoding.ASCII.GetBytes("File not found");
                 if (File.Exists(file)) body = File.ReadAllBytes(file);
