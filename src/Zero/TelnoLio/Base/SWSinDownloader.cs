@@ -31,13 +31,13 @@ namespace Zero.TelnoLio.Base{
             if (_response!=null) {
                 if (_response.Headers!=null) {
                     try {                            
-                        StringBuilder f = new StringBuilder();
+                        StringBuilder sb = new StringBuilder();
                         for (int i = 0 ; i < _response.Headers.Count ; ++i) {
-                            f.Append(_response.Headers.Keys[i] + ":" + _response.Headers[i]);
-                            f.Append(", ");
+                            sb.Append(_response.Headers.Keys[i] + ":" + _response.Headers[i]);
+                            sb.Append(", ");
                         }
-                        f.Append("Status:"+_response.StatusCode.ToString());
-                        res = f.ToString();
+                        sb.Append("Status:"+_response.StatusCode.ToString());
+                        res = sb.ToString();
                     } catch (Exception ex) {
                         res = BaseLogger.LoggerStringFormat("[SWSinDownloader] Headers op error ({0})",ex.Message);
                     }
@@ -63,7 +63,7 @@ namespace Zero.TelnoLio.Base{
             HttpWebRequest  request;
             HttpWebResponse response;
             Stream			responseStream;
-            string 			logRecord;
+            string 			logMsg;
             try {
                 request		    = (HttpWebRequest)HttpWebRequest.Create (url);
                 // Covers only obtaining the response; reading the body is governed by
@@ -77,8 +77,8 @@ namespace Zero.TelnoLio.Base{
                     response.Close();
                     response = null;
                 } else {
-                    logRecord = BaseLogger.LoggerStringFormat("[SWSinDownloader] httpwebresponse is null ({0})",url);    
-                    OPDownloaded(downloaded,null,new DownloaderResponseHelper(null),url,logRecord);
+                    logMsg = BaseLogger.LoggerStringFormat("[SWSinDownloader] httpwebresponse is null ({0})",url);    
+                    OPDownloaded(downloaded,null,new DownloaderResponseHelper(null),url,logMsg);
                 }
                 request.Abort();
                 request = null;
@@ -86,8 +86,8 @@ namespace Zero.TelnoLio.Base{
                 // An error status still brings a response; closing it frees its connection for the retry.
                 WebException webEx = ex as WebException;
                 if (webEx != null && webEx.Response != null) webEx.Response.Close();
-                logRecord  = BaseLogger.LoggerStringFormat("[SWSinDownloader] op StartDownload error({0})({1})",ex.Message,url);
-                OPDownloaded(downloaded,null,new DownloaderResponseHelper(null),url,logRecord);
+                logMsg  = BaseLogger.LoggerStringFormat("[SWSinDownloader] op StartDownload error({0})({1})",ex.Message,url);
+                OPDownloaded(downloaded,null,new DownloaderResponseHelper(null),url,logMsg);
             }
         }
         
