@@ -485,7 +485,7 @@ namespace MMO
                         else
                         {
                             NativeProxy.Instance.showConfirm(GameTPHelper.I18NGetContent("Prompt"),
-                                                            string.Format("{0}({1})",GameTPHelper.I18NGetContent("UpdateFailedInfo2"),(int)result),
+                                                            string.Format("{0}({1})",GameTPHelper.I18NGetContent("UpdateFailedInfo2"),result),
                                                             GameTPHelper.I18NGetContent("Retry"),
                                                             GameTPHelper.I18NGetContent("Exit"),
                                                             onUpdateResEntryFile,
@@ -641,7 +641,7 @@ namespace MMO
         void OnSingleAtlasLoaded()
         {
             _atlasCount += 1;
-            EventDispatcher.TriggerEvent<GameLoadingTaskType, float>(GameLoadingEvent.TaskProgUpdated, GameLoadingTaskType.GameCritRes, (float)_atlasCount / (float)_atlasTotalCount * 0.6f);
+            EventDispatcher.TriggerEvent<GameLoadingTaskType, float>(GameLoadingEvent.TaskProgUpdated, GameLoadingTaskType.GameCritRes, (float)_atlasCount / _atlasTotalCount * 0.6f);
         }
 
         void OnAtlasLoaded()

@@ -205,18 +205,17 @@ namespace Zero.TelnoLio.Base
                     
                     CoroutineHelper.Instance.StartCoroutine(GameUpdater.UpdateFile(resEntry.filePath, (content) =>
                         {
-                            var s = Mathf.FloorToInt(content.Length);
-                            var fs = fileByteSize;
-                            if (fs != s)
+                            var downloadedSize = content.Length;
+                            if (fileByteSize != downloadedSize)
                             {
                                 ZLogger.Warning("下载的文件与版本信息中的文件大小不一致：filePath：{0}，下载大小：{1}，版本信息中的大小：{2}",
-                                    resEntry.filePath, s, fs);
+                                    resEntry.filePath, downloadedSize, fileByteSize);
                                 // Keeps the total consistent with what actually arrived, e.g.
                                 // listed 1000 and received 1200 grows size by 200.
-                                size += s - fs;
+                                size += downloadedSize - fileByteSize;
                             }
 
-                            count += s;
+                            count += downloadedSize;
 
                             if (_onDownloadProgress != null)
                             {
